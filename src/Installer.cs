@@ -124,7 +124,7 @@ namespace LordaTor.Setup
             // Staging is recreated empty so files from an earlier extraction cannot mix in.
             if (Directory.Exists(target)) { Directory.Delete(target, true); }
             Directory.CreateDirectory(target);
-            string root = Path.GetFullPath(target).TrimEnd('\\') + "\\";
+            string root = Path.GetFullPath(target).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
             using (Stream s = Assembly.GetExecutingAssembly().GetManifestResourceStream(ImageResource))
             {
@@ -320,7 +320,7 @@ namespace LordaTor.Setup
         public List<int> RunningCopies()
         {
             var pids = new List<int>();
-            string dir = Path.GetFullPath(layout.InstallDir).TrimEnd('\\') + "\\";
+            string dir = Path.GetFullPath(layout.InstallDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             // Name alone would match copies run from elsewhere. Only images under this install
             // folder are kept, and unreadable paths are left out.
             foreach (Process p in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(Layout.AppExe)))

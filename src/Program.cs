@@ -100,8 +100,8 @@ namespace LordaTor.Setup
             InstalledInfo before = installer.Installed();
             // /fresh only matters over an existing install; a first install has nothing to wipe.
             InstallMode mode = !before.Installed
-                ? InstallMode.Keep
-                : (o.Fresh ? InstallMode.Fresh : InstallMode.Upgrade);
+                ? InstallMode.Install
+                : (o.Fresh ? InstallMode.Fresh : InstallMode.Update);
             DateTime giveUp = DateTime.UtcNow.AddSeconds(60);
             // Silent runs have nobody to ask, so the answer is "keep waiting" until 60 seconds
             // after this line. Extraction time counts against those 60 seconds.
@@ -153,7 +153,7 @@ namespace LordaTor.Setup
             string self = Path.GetFullPath(Application.ExecutablePath);
             // The trailing separator keeps a sibling such as InstallDir + ".old" from matching the
             // prefix.
-            string dir = Path.GetFullPath(layout.InstallDir).TrimEnd('\\') + "\\";
+            string dir = Path.GetFullPath(layout.InstallDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             return self.StartsWith(dir, StringComparison.OrdinalIgnoreCase);
         }
 
