@@ -309,8 +309,8 @@ namespace LordaTor.Setup
             }
             TryDelete(layout.StagingDir);
             // If .old was moved back it is gone by now; otherwise a complete install exists and
-            // .old is stale.
-            TryDelete(layout.OldDir);
+            // .old is stale. With no install root, .old is the only working copy and stays.
+            if (Directory.Exists(layout.InstallDir)) { TryDelete(layout.OldDir); }
         }
 
         /// <summary>
@@ -461,7 +461,8 @@ namespace LordaTor.Setup
                 // Only remove an entry that points at this directory: it may
                 // belong to another copy the user still keeps.
                 if (v != null
-                    && v.Trim('"', ' ').StartsWith(layout.InstallDir, StringComparison.OrdinalIgnoreCase))
+                    && v.Trim('"', ' ').StartsWith(layout.InstallDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar,
+                        StringComparison.OrdinalIgnoreCase))
                 {
                     run.DeleteValue(Layout.ProductName, false);
                 }
