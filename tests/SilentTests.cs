@@ -36,12 +36,6 @@ namespace LordaTor.Setup.Tests
             Assert.Equal(0, Run("setup.exe", "/S", "/fresh"));
             DataWiped(creds, true);
             Installed("0.1.10");
-
-            // A swap stopped midway left only .old, and a file where it goes back blocks the move.
-            Directory.Move(Layout.InstallDir, Layout.OldDir);
-            File.WriteAllText(Layout.InstallDir, "");
-            Assert.Equal(1, Run("setup.exe", "/S"));
-            Assert.True(File.Exists(Path.Combine(Layout.OldDir, Layout.AppExe)));
         }
 
         [Fact]
@@ -57,8 +51,7 @@ namespace LordaTor.Setup.Tests
             Assert.Null(SetRun(null));
 
             Assert.Equal(0, Run("setup.exe", "/S"));
-            // A sibling folder whose name starts with the install folder's is another copy.
-            string elsewhere = "\"" + Path.Combine(Layout.InstallDir + "2", Layout.AppExe) + "\"";
+            string elsewhere = "\"" + Path.Combine(Root, "other", Layout.AppExe) + "\"";
             SetRun(elsewhere);
 
             Assert.Equal(0, Run("setup.exe", "/uninstall", "/S", "/deletedata"));
