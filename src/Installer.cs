@@ -170,8 +170,8 @@ namespace LordaTor.Setup
             }
 
             // A build that packed the wrong tree must not be installed.
-            if (!File.Exists(Path.Combine(target, "lordator.exe"))
-                || !File.Exists(Path.Combine(target, "uninstall.exe")))
+            if (!File.Exists(Path.Combine(target, Layout.AppExe))
+                || !File.Exists(Path.Combine(target, Layout.UninstallExe)))
             {
                 throw new SetupException(texts.ErrNoImage);
             }

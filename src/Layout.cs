@@ -15,9 +15,6 @@ namespace LordaTor.Setup
         /// </summary>
         public const string ProductName = "[Normetor]Mail";
         public const string Publisher = "Normetor";
-        /// <summary>
-        /// Extract checks for these two file names as literal strings; rename both places together.
-        /// </summary>
         public const string AppExe = "lordator.exe";
         public const string UninstallExe = "uninstall.exe";
         public const string ShortcutName = "[Normetor]Mail.lnk";
