@@ -250,7 +250,7 @@ namespace LordaTor.Setup
         private void CreateShortcuts()
         {
             // The test label keeps test shortcuts apart from real ones.
-            string desc = layout.Test ? "[Normetor]Mail (test)" : "[Normetor]Mail";
+            string desc = layout.Test ? Layout.ProductName + " (test)" : Layout.ProductName;
             foreach (string dir in new string[] { layout.StartMenuDir, layout.DesktopDir })
             {
                 Directory.CreateDirectory(dir);
