@@ -10,7 +10,7 @@ namespace LordaTor.Setup
     {
         public static string Version
         {
-            get { return "0.1.10"; }
+            get { return BuildInfo.Version; }
         }
 
         [STAThread]
