@@ -105,10 +105,10 @@ namespace LordaTor.Setup
             DateTime giveUp = DateTime.UtcNow.AddSeconds(60);
             // Silent runs have nobody to ask, so the answer is "keep waiting" until 60 seconds
             // after this line. Extraction time counts against those 60 seconds.
-            WaitForClose byAsking = delegate(bool running) { return DateTime.UtcNow < giveUp; };
+            WaitForClose beforeDeadline = delegate(bool running) { return DateTime.UtcNow < giveUp; };
             try
             {
-                installer.Install(mode, delegate(string s, double d) { }, byAsking);
+                installer.Install(mode, delegate(string s, double d) { }, beforeDeadline);
                 if (o.Run)
                 {
                     installer.StartApp();
@@ -131,10 +131,10 @@ namespace LordaTor.Setup
         private static int SilentUninstall(Installer installer, Options o)
         {
             DateTime giveUp = DateTime.UtcNow.AddSeconds(60);
-            WaitForClose byAsking = delegate(bool running) { return DateTime.UtcNow < giveUp; };
+            WaitForClose beforeDeadline = delegate(bool running) { return DateTime.UtcNow < giveUp; };
             try
             {
-                installer.Uninstall(o.DeleteData, delegate(string s, double d) { }, byAsking);
+                installer.Uninstall(o.DeleteData, delegate(string s, double d) { }, beforeDeadline);
                 return 0;
             }
             catch (Exception e)
