@@ -50,9 +50,7 @@ static uint32_t release(Link *l) {
 
 static void keep(char **field, const uint16_t *value) { free(*field); *field = narrow(value); }
 
-static HRESULT link_query(Link *l, const GUID *iid, void **out) { return query(l, iid, out); }
 static uint32_t link_addref(Link *l) { return ++l->refs; }
-static uint32_t link_release(Link *l) { return release(l); }
 static HRESULT not_implemented(void) { return E_NOTIMPL; }
 
 static HRESULT get_path(Link *l, uint16_t *buf, int max, void *data, int flags) {
@@ -95,7 +93,7 @@ static HRESULT save(void *self, const uint16_t *file, int remember) {
 
 /* Slots in the order of Native.IShellLinkW, after IUnknown's three. */
 static void *link_table[] = {
-    link_query, link_addref, link_release,
+    query, link_addref, release,
     get_path, not_implemented, not_implemented, not_implemented, set_description,
     not_implemented, set_working_directory, not_implemented, not_implemented,
     not_implemented, not_implemented, not_implemented, not_implemented,
